@@ -1,0 +1,7 @@
+namespace KNXNetIPDeviceManager.PDriver
+{
+    struct IAPDatas
+    {
+        public byte[] nData;
+    }
+}
