@@ -10,8 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Web.Script.Serialization;
 
-using LanguageEdit;
-
 namespace KNXNetIPDeviceManager
 {
     public class LogWrite

@@ -9,6 +9,8 @@ namespace KNXNetIPDeviceManager.Data
         [Description("已连接")]
         Connected = 1,
         [Description("连接中")]
-        Connecting = 2
+        Connecting = 2,
+        [Description("未连接")]
+        NoConnecte = 3
     }
 }
