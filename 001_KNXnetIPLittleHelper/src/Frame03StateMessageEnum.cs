@@ -10,6 +10,6 @@ namespace KNXnetIPLittleHelper
     {
         Req = 1,    //客户端请求服务
         Ind = 2,    //远程状态报告
-        Resp = 3,   //响应本地客户端的请求服务
+        Response = 3,   //响应本地客户端的请求服务
     }
 }

@@ -28,7 +28,7 @@ namespace KNXnetIPLittleHelper.Converter
                 case ConnectStateEnum.Connected:
                     resStr = ResxEdit.Lang.ReadResxBystrKey("btnConnected");
                     break;
-                case ConnectStateEnum.Disconnected:
+                case ConnectStateEnum.DisConnected:
                     resStr = ResxEdit.Lang.ReadResxBystrKey("btnDisconnected");
                     break;
                 case ConnectStateEnum.Connecting:

@@ -3,7 +3,6 @@
  * header, company and user labels when the property is assigned. It closes from its X button and
  * moves when dragged anywhere with the left mouse button.
  */
-using KNXnetIPLittleHelper.Lib;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

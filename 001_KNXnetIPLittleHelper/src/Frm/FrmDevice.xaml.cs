@@ -9,10 +9,8 @@
  * mMyRabbitMQ_OnQueuesDataInAsync decodes incoming frames and writes them to local sockets, with
  * shared counters and heartbeat queues touched from several threads.
  */
-using ElevenNote.Wpf.Auth.LoginManager;
 using KNXNetIPDeviceManager;
 using KNXNetIPDeviceManager.Data;
-using KNXNetIPDeviceManager.Json;
 using KNXnetIPLittleHelper.ComEnum;
 using KNXnetIPLittleHelper.Command;
 using KNXnetIPLittleHelper.DTO;
@@ -604,8 +602,8 @@ namespace KNXnetIPLittleHelper.Frm
                 Task<bool> t2 = t.ContinueWith((a) =>
                 {
                 //当发送成功后才执行下面的代码                 
-                bool status = au.WaitOne(TimeSpan.FromSeconds(3));
-                    return status;
+                bool answered = au.WaitOne(TimeSpan.FromSeconds(3));
+                    return answered;
                 }, TaskContinuationOptions.ExecuteSynchronously);
 
                 await t2;
@@ -1156,7 +1154,7 @@ namespace KNXnetIPLittleHelper.Frm
 
                 // Network-operation frames are acted on only if their handle matches a still-open
                 // local TCP socket; otherwise the frame is dropped and 0 is returned.
-                if (rxDataFrame[0] == (byte)FrameTypeEnum.Frame04)//网络操作帧需要检查对应的TCP连接是否存在
+                if (rxDataFrame[0] == (byte)MessageTypeEnum.NetworkOptPacket)//网络操作帧需要检查对应的TCP连接是否存在
                 {
                     Boolean connectValidFlag = false;
                     //访问所有TCP的Handler

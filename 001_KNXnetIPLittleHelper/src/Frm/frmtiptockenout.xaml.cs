@@ -5,7 +5,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using KNXnetIPLittleHelper.Lib;
 namespace KNXnetIPLittleHelper.Frm
 {
     /// <summary>

@@ -4,15 +4,9 @@
  * change the window state directly, while close hands off to the window's own RequireCloseMethod.
  * Every setter except ProjectId raises PropertyChanged with its property name.
  */
-using ComFunction;
 using KNXnetIPLittleHelper.Common;
-using KNXnetIPLittleHelper.Common.DbConn;
 using KNXnetIPLittleHelper.Frm;
-using KNXnetIPLittleHelper.Query;
-using KNXnetIPLittleHelper.Robot;
 using KNXnetIPLittleHelper.Util;
-using KNXnetIPLittleHelper.Util.KnxHelper;
-using KNXnetIPLittleHelper.Windowless;
 using KNXNetIPDeviceManager;
 using System.ComponentModel;
 using System.Windows;

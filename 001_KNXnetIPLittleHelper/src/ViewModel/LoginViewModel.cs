@@ -7,15 +7,10 @@
  * before the dialog is shown.
  */
 using KNXnetIPLittleHelper.Common;
-using KNXnetIPLittleHelper.Common.DbConn;
 using KNXnetIPLittleHelper.ComEnum;
-using KNXnetIPLittleHelper.Forget;
 using KNXnetIPLittleHelper.Frm;
 using KNXnetIPLittleHelper.Model;
-using KNXnetIPLittleHelper.Query;
-using KNXnetIPLittleHelper.Register;
 using KNXnetIPLittleHelper.Util;
-using KNXnetIPLittleHelper.Windowless;
 using ResxEdit;
 using System.ComponentModel;
 using System.Windows;

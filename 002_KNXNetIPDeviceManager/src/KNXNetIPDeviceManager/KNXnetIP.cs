@@ -199,15 +199,18 @@ namespace KNXNetIPDeviceManager
         }
 
         /// <summary>
-        /// Marshals the bytes at offset into a struct of the type.
+        /// Marshals the bytes at offset into a struct of the type; fields past the end of the
+        /// bytes are zero, so a network-operation frame can be read with the longer WebMsgModel.
         /// </summary>
         public static object ByteToStruct(byte[] bytes, int offset, Type type)
         {
             int size = Marshal.SizeOf(type);
+            byte[] data = new byte[size];
+            Array.Copy(bytes, offset, data, 0, Math.Min(size, bytes.Length - offset));
             IntPtr ptr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.Copy(bytes, offset, ptr, size);
+                Marshal.Copy(data, 0, ptr, size);
                 return Marshal.PtrToStructure(ptr, type);
             }
             finally
