@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# Builds everything and runs every test, with the brokers the tests talk to started on 127.0.0.1
-# for the run and stopped after it: mosquitto on 1883, rabbitmq-server on 5671.
+# Builds everything and runs every test, with what the tests talk to started on 127.0.0.1 for the
+# run and stopped after it: mosquitto on 1883, rabbitmq-server on 5671 and the cloud stand-in
+# stubs/CloudStub on 8080.
 set -u
 cd "$(dirname "$0")"
 
@@ -9,6 +10,10 @@ dotnet build KNXnetIPLittleHelper.sln || exit 1
 conf=$(mktemp)
 printf 'listener 1883 127.0.0.1\nallow_anonymous true\n' > "$conf"
 mosquitto -c "$conf" & mosquitto_pid=$!
+wait_port() { for i in $(seq 1 60); do (echo > "/dev/tcp/127.0.0.1/$1") 2>/dev/null && return; sleep 0.5; done; }
+wait_port 1883
+mono stubs/CloudStub/bin/Debug/net48/CloudStub.exe http://127.0.0.1:8080/ > /dev/null & stub_pid=$!
+wait_port 8080
 
 export RABBITMQ_NODE_PORT=5671 RABBITMQ_NODE_IP_ADDRESS=127.0.0.1
 started_rabbit=0
@@ -20,7 +25,7 @@ fi
 xvfb-run -a dotnet test KNXnetIPLittleHelper.sln --no-build
 status=$?
 
-kill "$mosquitto_pid"
+kill "$stub_pid" "$mosquitto_pid"
 [ "$started_rabbit" = 1 ] && rabbitmqctl -q stop
 rm -f "$conf"
 exit $status
