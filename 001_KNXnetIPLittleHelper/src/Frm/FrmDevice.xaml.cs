@@ -277,6 +277,7 @@ namespace KNXnetIPLittleHelper.Frm
             // myPage calls this before it navigates, and a false return blocks paging while a
             // device is connected.
             myPage.CanClickEvent += MyPage_CanClickEvent;
+            myPage.GotoEventWith += myPage_GotoEventWith;
 
             var dictionaryList = Application.Current.Resources.MergedDictionaries.ToList();
             //Need to do this to change the Tema
@@ -2034,9 +2035,11 @@ namespace KNXnetIPLittleHelper.Frm
                                     device.BtnActionStrInit();
                                 // A connected device that the server reports as unbound
                                 // (bindStatus 0) is disconnected.
+                                // The 30-second timer runs this off the UI thread, which
+                                // disConnectDevice updates.
                                 if (device.ConnectState == ConnectStateEnum.Connected && item.bindStatus == 0)
                                 {
-                                    disConnectDevice(device);
+                                    this.Dispatcher.Invoke(new Action(() => disConnectDevice(device)));
                                 }
                             }
                         }

@@ -113,6 +113,8 @@ namespace KNXnetIPLittleHelper.Frm
             loginViewModel.PasswordErrorMsg = string.Empty;
 
             readAccountInfo(loginViewModel);
+            // The PasswordBox can't be bound, so a default or remembered password is shown here.
+            txtPassword.Password = loginViewModel.Password ?? string.Empty;
 
             this.Loaded += new RoutedEventHandler(LoginFrm_Loaded);
         }
@@ -170,6 +172,14 @@ namespace KNXnetIPLittleHelper.Frm
             {
                 tbPassword.Visibility = Visibility.Visible;
             }
+        }
+
+        /// <summary>
+        /// Hands the typed password to the view model, which userCheck and loginThread read.
+        /// </summary>
+        private void txtPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            loginViewModel.Password = txtPassword.Password;
         }
 
         private void CompanyNameGotFocus(object sender, RoutedEventArgs e)
