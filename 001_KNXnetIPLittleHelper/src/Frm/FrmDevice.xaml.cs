@@ -2034,9 +2034,8 @@ namespace KNXnetIPLittleHelper.Frm
                                 if (!disConnected)
                                     device.BtnActionStrInit();
                                 // A connected device that the server reports as unbound
-                                // (bindStatus 0) is disconnected.
-                                // The 30-second timer runs this off the UI thread, which
-                                // disConnectDevice updates.
+                                // (bindStatus 0) is disconnected, on the UI thread, since the
+                                // 30-second timer runs this off it.
                                 if (device.ConnectState == ConnectStateEnum.Connected && item.bindStatus == 0)
                                 {
                                     this.Dispatcher.Invoke(new Action(() => disConnectDevice(device)));
