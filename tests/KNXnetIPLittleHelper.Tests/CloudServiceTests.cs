@@ -94,6 +94,10 @@ namespace KNXnetIPLittleHelper.Tests
             string reply = new EngineerService().QueryDeviceState(1024, 7, new List<string> { "office-gw-1" }, out error);
             Assert.Equal(3001, Read<TRespModel<object>>(reply).statusCode);
             Assert.Equal(Lang.ReadResxBystrKey("messageResp3001"), error);
+            // ConnectDevice reads the occupied reply as a bool only when error is empty.
+            reply = new EngineerService().CheckDeviceIsOccupied(1024, 7, "office-gw-1", out error);
+            Assert.Equal(3001, Read<TRespModel<object>>(reply).statusCode);
+            Assert.Equal(Lang.ReadResxBystrKey("messageResp3001"), error);
         }
 
         [Fact]

@@ -162,6 +162,7 @@ namespace KNXnetIPLittleHelper.Frm
         private void gridClose_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.DragMove();
+            e.Handled = true;
         }
 
         /// <summary>

@@ -1895,6 +1895,7 @@ namespace KNXnetIPLittleHelper.Frm
             // With WindowStyle None there is no title bar, so pressing the left button on the
             // background drags the window.
             DragMove();
+            e.Handled = true;
         }
 
         private void myPage_GotoEventWith(MyPage myPage, int currentpage)

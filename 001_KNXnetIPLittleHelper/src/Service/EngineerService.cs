@@ -52,9 +52,13 @@ namespace KNXnetIPLittleHelper.Service
             return LoginService.StatusError(result, ref error);
         }
 
+        /// <summary>
+        /// error is also set when the reply's statusCode is not 200.
+        /// </summary>
         public string CheckDeviceIsOccupied(int companyId, int userId, string deviceId, out string error)
         {
-            return WebPostGet.PostJson(Url("/device/occupied", companyId, userId), new { deviceId }, out error);
+            string result = WebPostGet.PostJson(Url("/device/occupied", companyId, userId), new { deviceId }, out error);
+            return LoginService.StatusError(result, ref error);
         }
 
         /// <summary>
