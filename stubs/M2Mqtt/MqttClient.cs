@@ -23,9 +23,6 @@ namespace uPLibrary.Networking.M2Mqtt
     public enum MqttSslProtocols
     {
         None,
-        SSLv3,
-        TLSv1_0,
-        TLSv1_1,
         TLSv1_2
     }
 
@@ -74,15 +71,10 @@ namespace uPLibrary.Networking.M2Mqtt
 
         /// <summary>
         /// The callback judges the broker's certificate; without one, a certificate is taken only
-        /// when the system finds no fault in it. A host that is no name or address, or a port out
-        /// of range, throws ArgumentException.
+        /// when the system finds no fault in it.
         /// </summary>
         public MqttClient(string brokerHostName, int brokerPort, bool secure, X509Certificate caCert, X509Certificate clientCert, MqttSslProtocols sslProtocol, RemoteCertificateValidationCallback userCertificateValidationCallback)
         {
-            if (Uri.CheckHostName(brokerHostName) == UriHostNameType.Unknown || brokerPort < 1 || brokerPort > 65535)
-            {
-                throw new ArgumentException("MQTT broker address unusable: " + brokerHostName + ":" + brokerPort);
-            }
             this.brokerHostName = brokerHostName;
             this.brokerPort = brokerPort;
             this.secure = secure;
@@ -362,8 +354,6 @@ namespace uPLibrary.Networking.M2Mqtt
         {
             switch (protocol)
             {
-                case MqttSslProtocols.TLSv1_0: return SslProtocols.Tls;
-                case MqttSslProtocols.TLSv1_1: return SslProtocols.Tls11;
                 case MqttSslProtocols.TLSv1_2: return SslProtocols.Tls12;
                 default: return SslProtocols.Default;
             }

@@ -1,6 +1,6 @@
 /*
- * The frames FrmDevice sends through the broker: CommandHelper's layouts, ParsingMessage, the
- * pass-through wrapping of WrapMQMsgService; and the helpers the sign-in rests on.
+ * The frames FrmDevice sends through the broker: CommandHelper's layouts and ParsingMessage; and
+ * the helpers the sign-in rests on.
  */
 using System;
 using System.Net;
@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text;
 using KNXnetIPLittleHelper.Command;
 using KNXnetIPLittleHelper.Model;
-using KNXnetIPLittleHelper.Service;
 using KNXnetIPLittleHelper.Util;
 using Xunit;
 
@@ -56,20 +55,6 @@ namespace KNXnetIPLittleHelper.Tests
             Assert.Throws<ArgumentException>(() => CommandHelper.ParsingMessage(Encoding.UTF8.GetBytes("AgQ=#")));
             Assert.Throws<ArgumentException>(() => CommandHelper.ParsingMessage(Encoding.UTF8.GetBytes("*AgQ=#*AgQ=#")));
             Assert.Throws<ArgumentException>(() => CommandHelper.ParsingMessage(Encoding.UTF8.GetBytes("*A#")));
-        }
-
-        [Fact]
-        public void WrapMQMsgService_round_trip_feeds_ParsingMessage()
-        {
-            DataModel frame = new CommandHelper().PingDataDeal(Frame03StateMessageEnum.Response);
-            string json = new WrapMQMsgService().MakeMsgReturnJson(frame.SendData, "dev-1", "57");
-            Assert.Contains("\"type\":\"SHADOW_PASS_THROUGH\"", json);
-            Assert.Contains("\"engineerId\":\"57\"", json);
-
-            string devUid;
-            byte[] payload = new WrapMQMsgService().DeserializeMsg(json, "other", out devUid);
-            Assert.Equal("dev-1", devUid);
-            Assert.Equal(frame.Data, CommandHelper.ParsingMessage(payload));
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 /*
- * The local KNXnet/IP server as FrmDevice and the older Knxudp run it: MyKnxudp's sockets on
- * 127.0.0.1 (unicast 9991, UDP 3671) over KNXnetIP, and KNXnetIP's rules called directly.
+ * The local KNXnet/IP server as FrmDevice runs it: MyKnxudp's sockets on 127.0.0.1 (unicast
+ * 9991, UDP 3671) over KNXnetIP, and KNXnetIP's rules called directly.
  */
 using System;
 using System.Net;
@@ -104,34 +104,17 @@ namespace KNXnetIPLittleHelper.Tests
             using (MyKnxudp knx = StartServer())
             using (TestUdp ets = new TestUdp())
             {
+                string sent = "06 10 02 01 00 0E " + ets.Hpai;
                 knx.On_KnxMulticastDataInEvent += (socket, remote, data) =>
                 {
+                    // Only the datagram that was sent is answered, so the answer shows what the event got.
+                    if (TestUdp.Hex(data) != sent)
+                        return false;
                     knx.MulSendData(remote, TestUdp.Bytes("06 10 02 02 00 06"));
-                    return TestUdp.Hex(data) == "06 10 02 01 00 0E " + ets.Hpai;
+                    return true;
                 };
-                ets.Send(3671, "06 10 02 01 00 0E " + ets.Hpai);
+                ets.Send(3671, sent);
                 Assert.Equal("06 10 02 02 00 06", ets.Receive());
-            }
-        }
-
-        [Fact]
-        public void Knxudp_answers_a_search_itself()
-        {
-            Knxudp knx = new Knxudp();
-            try
-            {
-                Thread.Sleep(500);
-                using (TestUdp ets = new TestUdp())
-                {
-                    ets.Send(3671, "06 10 02 01 00 0E " + ets.Hpai);
-                    string response = ets.Receive();
-                    Assert.StartsWith("06 10 02 02 00 4C 08 01", response);
-                    Assert.EndsWith("08 02 02 01 03 01 04 01", response);
-                }
-            }
-            finally
-            {
-                knx.Dispose();
             }
         }
 

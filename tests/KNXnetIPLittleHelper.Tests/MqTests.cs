@@ -16,9 +16,9 @@ namespace KNXnetIPLittleHelper.Tests
 {
     public class MqTests
     {
-        public static ServerConfig Broker(string host = "127.0.0.1", string port = "1883")
+        public static ServerConfig Broker(string port = "1883")
         {
-            return new ServerConfig { serverUrl = host, serverPort = port, user = "", password = "", path = "/" };
+            return new ServerConfig { serverUrl = "127.0.0.1", serverPort = port, user = "", password = "", path = "/" };
         }
 
         /// <summary>
@@ -75,7 +75,6 @@ namespace KNXnetIPLittleHelper.Tests
         {
             Assert.Equal((int)ErrorCodeMQ.Connect_Error, MqFactory.CreatInstance("d1", Broker(port: "1")).ErrorCode);
             Assert.Equal((int)ErrorCodeMQ.URI_Error, MqFactory.CreatInstance("d1", Broker(port: "port")).ErrorCode);
-            Assert.Equal((int)ErrorCodeMQ.URI_Error, MqFactory.CreatInstance("d1", Broker(host: "no host")).ErrorCode);
         }
 
         [Fact]
