@@ -22,6 +22,15 @@ namespace KNXnetIPLittleHelper.Tests
             return knx;
         }
 
+        /// <summary>
+        /// Runs this thread's messages, where MyKnxudp's repeat timer ticks, for ms milliseconds.
+        /// </summary>
+        private static void Pump(int ms)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(10))
+                System.Windows.Forms.Application.DoEvents();
+        }
+
         [Fact]
         public void Tunnel_connection_relays_cemi_both_ways_until_disconnected()
         {
@@ -41,6 +50,9 @@ namespace KNXnetIPLittleHelper.Tests
                 Assert.Equal(TunnelCemi, relayed);
 
                 Assert.True(knx.WriteDataToTunnelClient(TestUdp.Bytes("29 00 BC E0 00 00 08 01 01 00 81")));
+                Assert.Equal("06 10 04 20 00 15 04 01 00 00 29 00 BC E0 00 00 08 01 01 00 81", ets.Receive());
+                // Not acknowledged, so the repeat timer sends it once more.
+                Pump(400);
                 Assert.Equal("06 10 04 20 00 15 04 01 00 00 29 00 BC E0 00 00 08 01 01 00 81", ets.Receive());
 
                 ets.Send(Unicast, "06 10 02 07 00 10 01 00 " + ets.Hpai);

@@ -66,6 +66,7 @@ namespace KNXNetIPDeviceManager
                 _KNXnetIP = null;
             }
 
+            mRepeatTimer.Dispose();
             ThreadShutDown();
         }
 
@@ -281,9 +282,9 @@ namespace KNXNetIPDeviceManager
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogWrite.Add_log_unusual(ex.Message + ex.ToString());
             }
         }
 
@@ -358,8 +359,8 @@ namespace KNXNetIPDeviceManager
                             {
                                 //データ保持
                                 mTunnelDataToClient = mTunnelRepeatData.nData;
-                                _KnxUnicastSocket.SendTo(mTunnelDataToClient, (EndPoint)(mTunnelRepeatData.nIEP));
-                                LogWrite.Add_log_common(String.Format("To {0} 长度:{1} mTunnelDataToClient==null ,数据:{2}", mTunnelRepeatData.nIEP, mTunnelDataToClient.Length, string.Join(",", mTunnelDataToClient.Select(d => d.ToString("X2")).ToList())));
+                                _KnxUnicastSocket.SendTo(mTunnelRepeatData.nData, (EndPoint)(mTunnelRepeatData.nIEP));
+                                LogWrite.Add_log_common(String.Format("To {0} 长度:{1} mTunnelDataToClient==null ,数据:{2}", mTunnelRepeatData.nIEP, mTunnelRepeatData.nData.Length, string.Join(",", mTunnelRepeatData.nData.Select(d => d.ToString("X2")).ToList())));
                                 Thread.Sleep(20);
 
                                 //リピート設定
@@ -381,8 +382,8 @@ namespace KNXNetIPDeviceManager
                             {
                                 //データ保持
                                 mTunnelDataToClient = mTunnelRepeatData.nData;
-                                _KnxUnicastSocket.SendTo(mTunnelDataToClient, (EndPoint)(mTunnelRepeatData.nIEP));
-                                LogWrite.Add_log_common(String.Format("To {0} 长度:{1} mRepeatSendFlag ,数据:{2}", mTunnelRepeatData.nIEP, mTunnelDataToClient.Length, string.Join(",", mTunnelDataToClient.Select(d => d.ToString("X2")).ToList())));
+                                _KnxUnicastSocket.SendTo(mTunnelRepeatData.nData, (EndPoint)(mTunnelRepeatData.nIEP));
+                                LogWrite.Add_log_common(String.Format("To {0} 长度:{1} mRepeatSendFlag ,数据:{2}", mTunnelRepeatData.nIEP, mTunnelRepeatData.nData.Length, string.Join(",", mTunnelRepeatData.nData.Select(d => d.ToString("X2")).ToList())));
                                 Thread.Sleep(20);
                                 mTunnelDataToClient = null;
                             }
@@ -472,14 +473,21 @@ namespace KNXNetIPDeviceManager
             }
             catch (Exception ex)
             {
-
+                LogWrite.Add_log_unusual(ex.Message + ex.ToString());
             }
             finally
             {
                 //このメソッドを呼んで、再度受信を開始する。
-                if (_KnxUnicastSocket != null)
+                try
                 {
-                    _KnxUnicastSocket.BeginReceiveFrom(knxUnicastRecvState.buffer, 0, knxUnicastRecvState.buffer.Length, SocketFlags.None, ref knxUnicastRecvState.remote, ReceiveDataAsync, knxUnicastRecvState);
+                    if (_KnxUnicastSocket != null)
+                    {
+                        _KnxUnicastSocket.BeginReceiveFrom(knxUnicastRecvState.buffer, 0, knxUnicastRecvState.buffer.Length, SocketFlags.None, ref knxUnicastRecvState.remote, ReceiveDataAsync, knxUnicastRecvState);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogWrite.Add_log_unusual(ex.Message + ex.ToString());
                 }
             }
         }

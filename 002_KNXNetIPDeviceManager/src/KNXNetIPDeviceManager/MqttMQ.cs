@@ -126,8 +126,11 @@ namespace KNXNetIPDeviceManager
             pStr = pStr.Replace('=', '?');
             nRepeatData = pStr;
 		    byte[] buffer=Encoding.UTF8.GetBytes(pStr);
-            client.Publish("iot/et/ips/device/" + mDeviceUid, buffer, MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
-            mTxCount++;
+            lock (mqSendLockObj)
+            {
+                client.Publish("iot/et/ips/device/" + mDeviceUid, buffer, MqttMsgBase.QOS_LEVEL_AT_LEAST_ONCE, false);
+                mTxCount++;
+            }
         }
 
         public override void Dispose()

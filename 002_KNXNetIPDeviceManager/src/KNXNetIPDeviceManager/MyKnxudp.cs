@@ -126,6 +126,7 @@ namespace KNXNetIPDeviceManager
         {
             if (!isDisposed)
             {
+                mRepeatTimer.Dispose();
                 ThreadShutDown();
                 isDisposed = true;
                 if (_KNXnetIP != null)
@@ -158,6 +159,7 @@ namespace KNXNetIPDeviceManager
 
             if (mRepeatTimerCnt > 0) return;
             mRepeatSendFlag = true;
+            ReapeatWriteDataToTunnelClient();
         }
         #endregion
 
@@ -370,11 +372,14 @@ namespace KNXNetIPDeviceManager
 
             if (mTcpServerThread != null)
             {
-                foreach (var tcp in ClientTcpSockList)
+                lock (ClientTcpSockListLock)
                 {
-                    tcp.Close();
+                    foreach (var tcp in ClientTcpSockList)
+                    {
+                        tcp.Close();
+                    }
+                    ClientTcpSockList.Clear();
                 }
-                ClientTcpSockList.Clear();
                 if (mTcpServerThread.IsAlive)
                 {   
                     mTcpServerThreadCancelFlag = true;
@@ -444,6 +449,9 @@ namespace KNXNetIPDeviceManager
 
             if (pDataTo == null) return false;
             _KnxUnicastSocket.SendTo(DataIn, DataIn.Length, SocketFlags.None, pDataTo);
+            //保持数据，未收到确认时重发
+            mTunnelDataToClient = DataIn;
+            mRepeatTimerCnt = 4;
 
             LogWrite.Add_log_mqtt(string.Format("To {0} 长度:{1} WriteDataToTunnelClient(byte[] pData) ,数据:{2}", pDataTo, DataIn.Length, string.Join(",",DataIn.Select(d=>d.ToString("X2")).ToList())));
             return true;
@@ -453,15 +461,16 @@ namespace KNXNetIPDeviceManager
         /// </summary>
         public void ReapeatWriteDataToTunnelClient()
         {
-            if (mTunnelDataToClient == null)
+            Byte[] DataIn = mTunnelDataToClient;   //收到确认时该字段可能同时被清除
+            if (DataIn == null)
                 return;
             if (_KnxUnicastSocket == null)
                 return;
             System.Net.IPEndPoint pDataTo = _KNXnetIP.GetTunnelDataEP();
 
-            _KnxUnicastSocket.SendTo(mTunnelDataToClient, mTunnelDataToClient.Length, SocketFlags.None, pDataTo);
+            _KnxUnicastSocket.SendTo(DataIn, DataIn.Length, SocketFlags.None, pDataTo);
 
-            LogWrite.Add_log_common(string.Format("To {0} 长度:{1} ReapeatWriteDataToTunnelClient() ,数据:{2}", pDataTo, mTunnelDataToClient.Length, string.Join(",", mTunnelDataToClient.Select(d => d.ToString("X2")).ToList())));
+            LogWrite.Add_log_common(string.Format("To {0} 长度:{1} ReapeatWriteDataToTunnelClient() ,数据:{2}", pDataTo, DataIn.Length, string.Join(",", DataIn.Select(d => d.ToString("X2")).ToList())));
 
             mTunnelDataToClient = null;
         }
@@ -629,7 +638,6 @@ namespace KNXNetIPDeviceManager
             get { return clientTcpSockList; }
         }
 
-        private Byte[] tcpBuffer;
         private bool mTcpServerThreadCancelFlag = false;
         /// <summary>
         /// 监听所有入tcp请求
@@ -637,14 +645,22 @@ namespace KNXNetIPDeviceManager
         private void KNXnetIP_TcpServerRTxThread()
         {
             clientTcpSockList = new List<Socket>();
-            tcpBuffer = new byte[65535];
 
-            IPEndPoint myEndPoint = new IPEndPoint(IPAddress.Any, 3671);
-            _KnxTcpServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            //服务端监听IP和端口
-            _KnxTcpServerSocket.Bind(myEndPoint);
-            //最多阻塞10个连接请求
-            _KnxTcpServerSocket.Listen(10);
+            try
+            {
+                IPEndPoint myEndPoint = new IPEndPoint(IPAddress.Any, 3671);
+                _KnxTcpServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                //服务端监听IP和端口
+                _KnxTcpServerSocket.Bind(myEndPoint);
+                //最多阻塞10个连接请求
+                _KnxTcpServerSocket.Listen(10);
+            }
+            catch (Exception ex)
+            {
+                //端口被占用时不再监听Tcp
+                LogWrite.Add_log_unusual("KNXnetIP_TcpServerRTxThread异常" + ex.Message + ex.ToString());
+                return;
+            }
             tcpRecvaccept();
             
         }
@@ -672,14 +688,19 @@ namespace KNXNetIPDeviceManager
 
 
 
-                        clientTcpSockList.Add(clientSock);
+                        lock (ClientTcpSockListLock)
+                        {
+                            clientTcpSockList.Add(clientSock);
+                        }
                         if (TcpConnectedEvent!=null)
                         {
                             TcpConnectedEvent(clientSock);
                         }
                         int TcpConnectDelayTime =Convert.ToInt32(ConfigurationManager.AppSettings["TcpConnectDelayTime"]);
                         Thread.Sleep(TcpConnectDelayTime);
-                        clientSock.BeginReceive(tcpBuffer, 0, tcpBuffer.Length, SocketFlags.None, new AsyncCallback(tcpReceiveCallback),
+                        //每个客户端使用自己的接收缓存
+                        byte[] tcpBuffer = new byte[65535];
+                        clientSock.BeginReceive(tcpBuffer, 0, tcpBuffer.Length, SocketFlags.None, ar => tcpReceiveCallback(ar, tcpBuffer),
                             clientSock);
                     }
                 }
@@ -694,14 +715,16 @@ namespace KNXNetIPDeviceManager
         /// 接受客户端数据
         /// </summary>
         /// <param name="ar"></param>
-        private void tcpReceiveCallback(IAsyncResult ar)
+        /// <param name="tcpBuffer">该客户端的接收缓存</param>
+        private void tcpReceiveCallback(IAsyncResult ar, byte[] tcpBuffer)
         {
             try
             {
                 //接受客户端消息
                 Socket sock = (Socket)ar.AsyncState;
-                int count = sock.EndReceive(ar);
-                if (count == 0)//这中情况就是和客户端断开了
+                SocketError error;
+                int count = sock.EndReceive(ar, out error);
+                if (count == 0)//这中情况就是和客户端断开了（含连接被重置）
                 {
                     if (TcpCloseEvent!=null)
                     {
@@ -709,7 +732,7 @@ namespace KNXNetIPDeviceManager
                     }
 
                     LogWrite.Add_log_tcp(string.Format("{0}客户端断开", sock.RemoteEndPoint));
-                    if (clientTcpSockList.Contains(sock))
+                    lock (ClientTcpSockListLock)
                     {
                         clientTcpSockList.Remove(sock);
                     }
@@ -724,7 +747,7 @@ namespace KNXNetIPDeviceManager
                 {
                     TcpReceiveEvent(sock, receData);
                 }
-                sock.BeginReceive(tcpBuffer, 0, tcpBuffer.Length, SocketFlags.None, new AsyncCallback(tcpReceiveCallback),
+                sock.BeginReceive(tcpBuffer, 0, tcpBuffer.Length, SocketFlags.None, a => tcpReceiveCallback(a, tcpBuffer),
                     sock);
             }
             catch (Exception ex)

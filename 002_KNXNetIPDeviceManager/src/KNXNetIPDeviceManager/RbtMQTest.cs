@@ -80,8 +80,8 @@ namespace KNXNetIPDeviceManager
 
             //EventingBasicConsumer 时间基础消费者
             EventingBasicConsumer receiveConsumer = new EventingBasicConsumer(mRecvChannel);
-            mRecvChannel.BasicConsume(mRecvRoutingKey, true, receiveConsumer);   //消息消费者 不需要自动回答 
             receiveConsumer.Received += mReceiveConsumer_Received;
+            mRecvChannel.BasicConsume(mRecvRoutingKey, true, receiveConsumer);   //消息消费者 不需要自动回答 
         }
 
         private void mSendChannel_BasicNacks(object sender, BasicNackEventArgs e)
@@ -129,6 +129,9 @@ namespace KNXNetIPDeviceManager
 
         public void SendRepeatData()
         {
+            if (nRepeatData == null)
+                return;
+
             byte[] buffer = Encoding.UTF8.GetBytes(nRepeatData);
             mSendChannel.BasicPublish(mExChangeName, mSendRoutingKey, null, buffer);
         }

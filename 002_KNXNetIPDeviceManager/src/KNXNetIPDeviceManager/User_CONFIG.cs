@@ -30,8 +30,7 @@ namespace KNXNetIPDeviceManager
             try
             {
                 mServerConfig = JsonConvert.DeserializeObject<ServerConfig>(File.ReadAllText(mConfigPath));
-                // de_encrypt turns the zero padding into spaces.
-                mServerConfig.password = new de_encrypt().Decrypt(mServerConfig.password ?? string.Empty).TrimEnd(' ');
+                mServerConfig.password = new de_encrypt().Decrypt(mServerConfig.password ?? string.Empty);
                 return true;
             }
             catch (Exception ex)

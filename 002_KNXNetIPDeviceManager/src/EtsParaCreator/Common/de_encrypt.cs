@@ -56,12 +56,11 @@ namespace EtsParaCreator.Common
             len--;
             while (resultArray[len] == 0x00)
             {
-                resultArray[len] = 0x20;
                 if (len < 1) { break; };
                 len--;
             }
 
-            return UTF8Encoding.UTF8.GetString(resultArray);
+            return UTF8Encoding.UTF8.GetString(resultArray, 0, resultArray[len] == 0x00 ? 0 : len + 1);
 
         }
 
