@@ -30,7 +30,15 @@ namespace KNXnetIPLittleHelper.Common
 
 		#region EVENTS
 
-		public event EventHandler CanExecuteChanged;
+		/// <summary>
+		/// WPF asks again whenever it suggests a requery, so an enabling test whose answer
+		/// changes with the application's state is read anew.
+		/// </summary>
+		public event EventHandler CanExecuteChanged
+		{
+			add { CommandManager.RequerySuggested += value; }
+			remove { CommandManager.RequerySuggested -= value; }
+		}
 
 		/// <summary>
 		/// Handles ICommand.CanExecute

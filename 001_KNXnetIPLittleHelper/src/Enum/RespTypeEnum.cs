@@ -62,7 +62,7 @@ namespace KNXnetIPLittleHelper.Enum
         /// <summary>
         /// 注册时无法获取用户权限
         /// </summary>
-        [Description("messageResp1001002015")]
+        [Description("messageResp1001002012")]
         Resp1001002012 = 1001002012,
         /// <summary>
         /// 账号复用中

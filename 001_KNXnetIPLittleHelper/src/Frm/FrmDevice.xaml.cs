@@ -133,7 +133,7 @@ namespace KNXnetIPLittleHelper.Frm
         /// </summary>
         private Timer timerQueryDevice;
         /// <summary>
-        /// Shared across Connect clicks. The retry loop in BtnAction_ClickAsync runs until its
+        /// Shared across Connect clicks. The retry loop in BtnAction_ClickAsync stops once its
         /// Result is true, which happens only when ConnectDevice meets a device that is already
         /// connected.
         /// </summary>
@@ -734,17 +734,27 @@ namespace KNXnetIPLittleHelper.Frm
             disConnected = true;
             // ConnectDevice returns only after IsConnectedCheck ends, so a connection dropped by a
             // heartbeat timeout or by the server unbinding the device is attempted again a second
-            // later. The loop stops when the user disconnects or when the shared result reports
-            // success.
+            // later. The loop stops when the user disconnects, when the shared result reports
+            // success, or when an attempt fails with a prompt, which is then shown.
             while (!result.Result && disConnected)
             {
                 // An attempt is made only if the last state response lists the device as online ==
-                // 1 and bindStatus == 1. Otherwise the loop keeps waiting, and respDeviceObj
-                // changes only when flushDeviceMethod runs again.
-                var device = respDeviceObj.result.Where(w => w.deviceId == selectDevice.DeviceUid && w.online==1 && w.bindStatus == 1).FirstOrDefault();
+                // 1 and bindStatus == 1. Otherwise, or with no state response yet, the loop keeps
+                // waiting, and respDeviceObj changes only when flushDeviceMethod runs again.
+                var device = respDeviceObj?.result?.Where(w => w.deviceId == selectDevice.DeviceUid && w.online==1 && w.bindStatus == 1).FirstOrDefault();
                 if (device != null)
                 {
                     result = await ConnectDevice(selectDevice);
+                    if (result.Message != null)
+                    {
+                        disConnected = false;
+                        var dr = FrmOkMessageBox.CreateInstance(result.Title, result.Message, result.TitleImage).ShowDialog();
+                        // A sign-in conflict goes back to the login, as in flushDeviceMethod.
+                        if (result.isExitApp && true.Equals(dr) && this.ExitEvent != null)
+                        {
+                            this.ExitEvent();
+                        }
+                    }
                 }
                 await Task.Delay(1000);
             }
@@ -1334,14 +1344,13 @@ namespace KNXnetIPLittleHelper.Frm
 
         private void tcpSleepMethod()
         {
-            // Thread.Sleep takes milliseconds here. With the default of 10, writes 0.3 s apart
-            // sleep 10 ms, writes 3.2 s apart sleep 7 ms, and writes 10 s or more apart do not
-            // sleep.
+            // The setting is in milliseconds. With the default of 10, writes 3 ms apart sleep 7 ms,
+            // and writes 10 ms or more apart do not sleep.
             DateTime now = DateTime.Now;
             var diff = now - tcpRxLastTime;
-            if (diff.TotalSeconds > 0 && diff.TotalSeconds < FrmDevice.TcpRxFrameMinTime)
+            if (diff.TotalMilliseconds > 0 && diff.TotalMilliseconds < FrmDevice.TcpRxFrameMinTime)
             {
-                Thread.Sleep(FrmDevice.TcpRxFrameMinTime- (int)diff.TotalSeconds);
+                Thread.Sleep(FrmDevice.TcpRxFrameMinTime- (int)diff.TotalMilliseconds);
             }
             tcpRxLastTime = now;
         }
@@ -2085,7 +2094,7 @@ namespace KNXnetIPLittleHelper.Frm
             }
             catch (Exception e)
             {
-
+                LogWrite.Add_log_unusual("刷新设备列表异常:" + e.Message + e.ToString());
             }
             return false;
         }
@@ -2229,8 +2238,8 @@ namespace KNXnetIPLittleHelper.Frm
         private class ConnectMessage
         {
             /// <summary>
-            /// Set when the server reports a sign-in conflict during connection; Result is the only
-            /// member the connect loop reads.
+            /// Set when the server reports a sign-in conflict during connection; the connect loop
+            /// then returns to the login after the prompt.
             /// </summary>
             public bool isExitApp { get; set; }
             public bool Result { get; set; }

@@ -238,6 +238,7 @@ namespace KNXnetIPLittleHelper.Frm
         private bool userCheck(KNXnetIPLittleHelper.ViewModel.LoginViewModel model, out string error)
         {
             bool result = true;
+            error = null;
             if (string.IsNullOrWhiteSpace(model.Company))
             {
                 error = Lang.ReadResxBystrKey("messageEnterpriseCannotEmpty");
@@ -271,7 +272,6 @@ namespace KNXnetIPLittleHelper.Frm
             {
                 loginViewModel.PasswordErrorMsg = string.Empty;
             }
-            error = null;
             return result;
         }
 
@@ -402,8 +402,14 @@ namespace KNXnetIPLittleHelper.Frm
                     this.DialogResult = true;
                 }));
             }
-
-
+            else
+            {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
+                {
+                    gridTipFail.Visibility = Visibility.Visible;
+                    loginViewModel.LoginResult = Lang.ReadResxBystrKey("messageFailedGetDataFromServer");
+                }));
+            }
         }
 
         /// <summary>
@@ -507,11 +513,11 @@ namespace KNXnetIPLittleHelper.Frm
                     File.WriteAllText(Header.FileSthsavePath, encryptStr);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // The exception arrives on the login thread, so the message box is shown through
-                // Dispatcher.Invoke, which waits until the user closes it before the exception is
-                // passed on.
+                // Dispatcher.Invoke, which waits until the user closes it; the sign-in then goes
+                // on without the saved account.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
                     string lblHeaderName = Lang.ReadResxBystrKey("lblPrompt");
@@ -519,7 +525,6 @@ namespace KNXnetIPLittleHelper.Frm
                     FrmOkMessageBox frm0 = FrmOkMessageBox.CreateInstance(lblHeaderName, strPromptContent, "网络异常.png");
                     frm0.ShowDialog();
                 }));
-                throw ex;
             }
         }
         #endregion

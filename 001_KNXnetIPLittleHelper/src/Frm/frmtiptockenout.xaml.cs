@@ -13,7 +13,7 @@ namespace KNXnetIPLittleHelper.Frm
     public partial class FrmTipTockenOut : Window
     {
         public static FrmTipTockenOut FrmTip;
-        public FrmTipTockenOut CreateInstance()
+        public static FrmTipTockenOut CreateInstance()
         {
             // A stored window that is not currently active is replaced by a new one rather than
             // reused.

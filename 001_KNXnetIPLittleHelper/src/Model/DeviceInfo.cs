@@ -484,8 +484,7 @@ namespace KNXnetIPLittleHelper.Model
                 }
                 if (PropertyChanged != null)
                 {
-                    // The event is raised under the TempAuCode name, not bindType.
-                    PropertyChanged(this, new PropertyChangedEventArgs(nameof(TempAuCode)));
+                    PropertyChanged(this, new PropertyChangedEventArgs(nameof(bindType)));
                 }
             }
         }
