@@ -251,10 +251,10 @@ namespace KNXNetIPDeviceManager
             {
                 _KnxMulticastSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-                IPEndPoint sender2 = new IPEndPoint(IPAddress.Any, 3671);
-                RemoteEP = (EndPoint)sender2;
+                IPEndPoint multicastIEP = new IPEndPoint(IPAddress.Any, 3671);
+                RemoteEP = multicastIEP;
 
-                _KnxMulticastSocket.Bind(sender2);
+                _KnxMulticastSocket.Bind(multicastIEP);
                 _KnxMulticastSocket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse("224.0.23.12")));
 
                 byte[] data;
@@ -265,9 +265,9 @@ namespace KNXNetIPDeviceManager
                     //データ受信
                     int length = _KnxMulticastSocket.ReceiveFrom(buffer, ref RemoteEP);
 
-                    byte[] data2 = new byte[length];
-                    Array.Copy(buffer, 0, data2, 0, length);
-                    LogWrite.Add_log_MultiUdp(String.Format("From {0} 长度:{1} 组播数据接收 ,数据:{2}", RemoteEP, data2.Length, string.Join(",", data2.Select(d => d.ToString("X2")).ToList())));
+                    byte[] receivedData = new byte[length];
+                    Array.Copy(buffer, 0, receivedData, 0, length);
+                    LogWrite.Add_log_MultiUdp(String.Format("From {0} 长度:{1} 组播数据接收 ,数据:{2}", RemoteEP, receivedData.Length, string.Join(",", receivedData.Select(d => d.ToString("X2")).ToList())));
 
                     //データ送信
                     data = _KNXnetIP.mScanReqIn(buffer);
@@ -335,10 +335,10 @@ namespace KNXNetIPDeviceManager
             try
             {
                 _KnxUnicastSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                IPEndPoint sender3 = new IPEndPoint(IPAddress.Any, mServerIEP.Port);
+                IPEndPoint unicastIEP = new IPEndPoint(IPAddress.Any, mServerIEP.Port);
                 RemoteEP = mServerIEP;
 
-                _KnxUnicastSocket.Bind(sender3);
+                _KnxUnicastSocket.Bind(unicastIEP);
 
                 knxUnicastRecvState = new AsyncSocketUDPState();
                 knxUnicastRecvState.workSocket = _KnxUnicastSocket;
@@ -359,13 +359,13 @@ namespace KNXNetIPDeviceManager
                             {
                                 //データ保持
                                 mTunnelDataToClient = mTunnelRepeatData.nData;
-                                _KnxUnicastSocket.SendTo(mTunnelRepeatData.nData, (EndPoint)(mTunnelRepeatData.nIEP));
+                                _KnxUnicastSocket.SendTo(mTunnelRepeatData.nData, mTunnelRepeatData.nIEP);
                                 LogWrite.Add_log_common(String.Format("To {0} 长度:{1} mTunnelDataToClient==null ,数据:{2}", mTunnelRepeatData.nIEP, mTunnelRepeatData.nData.Length, string.Join(",", mTunnelRepeatData.nData.Select(d => d.ToString("X2")).ToList())));
                                 Thread.Sleep(20);
 
                                 //リピート設定
                                 mRepeatSendFlag = false;
-                                mRepeatTimerCnt = (int)(4);
+                                mRepeatTimerCnt = 4;
                             }
                         }
 
@@ -382,7 +382,7 @@ namespace KNXNetIPDeviceManager
                             {
                                 //データ保持
                                 mTunnelDataToClient = mTunnelRepeatData.nData;
-                                _KnxUnicastSocket.SendTo(mTunnelRepeatData.nData, (EndPoint)(mTunnelRepeatData.nIEP));
+                                _KnxUnicastSocket.SendTo(mTunnelRepeatData.nData, mTunnelRepeatData.nIEP);
                                 LogWrite.Add_log_common(String.Format("To {0} 长度:{1} mRepeatSendFlag ,数据:{2}", mTunnelRepeatData.nIEP, mTunnelRepeatData.nData.Length, string.Join(",", mTunnelRepeatData.nData.Select(d => d.ToString("X2")).ToList())));
                                 Thread.Sleep(20);
                                 mTunnelDataToClient = null;
@@ -421,23 +421,23 @@ namespace KNXNetIPDeviceManager
 
                 if (knxUnicastRecvState.buffer != null)
                 {
-                    byte[] data2 = new byte[byteLen];
-                    Array.Copy(knxUnicastRecvState.buffer, 0, data2, 0, byteLen);
-                    LogWrite.Add_log_common(String.Format("From {0} 长度:{1} Method=ReceiveDataAsync,数据:{2}", knxUnicastRecvState.remote, byteLen, string.Join(",", data2.Select(d => d.ToString("X2")).ToList())));
+                    byte[] receivedData = new byte[byteLen];
+                    Array.Copy(knxUnicastRecvState.buffer, 0, receivedData, 0, byteLen);
+                    LogWrite.Add_log_common(String.Format("From {0} 长度:{1} Method=ReceiveDataAsync,数据:{2}", knxUnicastRecvState.remote, byteLen, string.Join(",", receivedData.Select(d => d.ToString("X2")).ToList())));
                 }
 
                 switch (eptype)
                 {
                     case EPType.EP_TYPE_MGM_CONTROL:
-                        destEndPoint = (EndPoint)_KNXnetIP.GetMgmControlEP();
+                        destEndPoint = _KNXnetIP.GetMgmControlEP();
                         break;
 
                     case EPType.EP_TYPE_MGM_DATA:
-                        destEndPoint = (EndPoint)_KNXnetIP.GetMgmDataEP();
+                        destEndPoint = _KNXnetIP.GetMgmDataEP();
                         break;
 
                     case EPType.EP_TYPE_TUNNEL_CONTROL:
-                        destEndPoint = (EndPoint)_KNXnetIP.GetTunnelControlEP();
+                        destEndPoint = _KNXnetIP.GetTunnelControlEP();
                         break;
 
 
@@ -448,7 +448,7 @@ namespace KNXNetIPDeviceManager
                         }
 
 
-                        destEndPoint = (EndPoint)_KNXnetIP.GetTunnelDataEP();
+                        destEndPoint = _KNXnetIP.GetTunnelDataEP();
 
                         break;
 

@@ -190,13 +190,13 @@ namespace KNXNetIPDeviceManager
         private IList portIsUdpUsed()
         {
             IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
-            IPEndPoint[] ie1 = ipGlobalProperties.GetActiveTcpListeners();
-            IPEndPoint[] ie2 = ipGlobalProperties.GetActiveUdpListeners();
-            TcpConnectionInformation[] ie3 = ipGlobalProperties.GetActiveTcpConnections();
+            IPEndPoint[] tcpConnListeners = ipGlobalProperties.GetActiveTcpListeners();
+            IPEndPoint[] udpConnListeners = ipGlobalProperties.GetActiveUdpListeners();
+            TcpConnectionInformation[] tcpTable = ipGlobalProperties.GetActiveTcpConnections();
             IList list = new ArrayList();
-            foreach (IPEndPoint ie in ie2)
+            foreach (IPEndPoint ie in udpConnListeners)
                 list.Add(ie.Port);
-            foreach (TcpConnectionInformation con in ie3)
+            foreach (TcpConnectionInformation con in tcpTable)
                 list.Add(con.LocalEndPoint.Port);
             return list;
         }
