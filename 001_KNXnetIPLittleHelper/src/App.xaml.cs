@@ -68,7 +68,7 @@ namespace KNXnetIPLittleHelper
                         System.Windows.Application.Current.Shutdown();
                         return true;
                     };
-                    var answer1 = frmMain.ShowDialog();
+                    frmMain.ShowDialog();
                 }
                 System.Windows.Application.Current.Shutdown();
                 // Environment.Exit ends the process even if foreground threads are still running
@@ -80,8 +80,8 @@ namespace KNXnetIPLittleHelper
                 // The message box shows the message and the full exception text, including the
                 // stack trace.
                 string info = ex.Message + ex.ToString();
-                string lblTiltle1=ResxEdit.Lang.ReadResxBystrKey("lblPrompt");
-                Frm.FrmOkMessageBox frmMessageInfoWindow = Frm.FrmOkMessageBox.CreateInstance(lblTiltle1, info, "感叹号.png");
+                string lblPrompt=ResxEdit.Lang.ReadResxBystrKey("lblPrompt");
+                Frm.FrmOkMessageBox frmMessageInfoWindow = Frm.FrmOkMessageBox.CreateInstance(lblPrompt, info, "感叹号.png");
 
                 frmMessageInfoWindow.ShowDialog();
                 System.Windows.Application.Current.Shutdown();

@@ -13,11 +13,11 @@ namespace KNXnetIPLittleHelper
     public class people : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        private string name1;
+        private string name;
         public string Name
         {
-            get { return name1; }
-            set { name1 = value; if (PropertyChanged != null) { PropertyChanged(this, new PropertyChangedEventArgs("Name")); } }
+            get { return name; }
+            set { name = value; if (PropertyChanged != null) { PropertyChanged(this, new PropertyChangedEventArgs("Name")); } }
         }
     }
 }

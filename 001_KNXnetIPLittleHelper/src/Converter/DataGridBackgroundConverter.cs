@@ -12,9 +12,9 @@ namespace KNXnetIPLittleHelper.Converter
 {
     public sealed class DataGridBackgroundConverter : IValueConverter
     {
-        private SolidColorBrush brush1 = new SolidColorBrush((Color)ColorConverter.
+        private SolidColorBrush evenRowBrush = new SolidColorBrush((Color)ColorConverter.
         ConvertFromString("#F8F8F8"));
-        private SolidColorBrush brush2 = Brushes.White;
+        private SolidColorBrush oddRowBrush = Brushes.White;
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             DataGridRow row = (DataGridRow)value;
@@ -25,9 +25,9 @@ namespace KNXnetIPLittleHelper.Converter
             int rowIndex = grid.ItemContainerGenerator.IndexFromContainer(row);
             if (rowIndex % 2 == 0)
             {
-                return brush1;
+                return evenRowBrush;
             }
-            return brush2;
+            return oddRowBrush;
         }
 
 

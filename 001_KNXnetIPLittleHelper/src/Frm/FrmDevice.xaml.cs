@@ -698,7 +698,7 @@ namespace KNXnetIPLittleHelper.Frm
             showRunState($"已关闭设备连接!");
         }
         /// <summary>
-        /// (M1)设备列表-连接设备按钮
+        /// 设备列表-连接设备按钮
         /// 改变连接状态，需要禁止一系列操作
         /// 2022-07-31:当失去连接按键，修改后的属性值为：ConnectedDevices(已连接设备)
         /// </summary>
@@ -1027,8 +1027,8 @@ namespace KNXnetIPLittleHelper.Frm
                     bool status = await HeartCheck(currentDevice);
                     if (status)
                     {
-                        TimeSpan ts1 = new TimeSpan(DateTime.Now.Ticks);
-                        setDevicePingStrValue(currentDevice, ts1.TotalMilliseconds - nHeartStartStamp);
+                        TimeSpan receiveTime = new TimeSpan(DateTime.Now.Ticks);
+                        setDevicePingStrValue(currentDevice, receiveTime.TotalMilliseconds - nHeartStartStamp);
                     }
                 }
                 // This is a short pause of up to 500 ms in 100 ms steps, ended early if the
@@ -1914,16 +1914,16 @@ namespace KNXnetIPLittleHelper.Frm
             go2Page(pageIndex, pageSize);
         }
 
-        // (M2)点击deviceGrid的某一行
+        // 点击deviceGrid的某一行
         private void deviceGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
         }
-        // (M2)点击deviceGrid的某一行
+        // 点击deviceGrid的某一行
         private void deviceGrid_BeginningEdit(object sender, DataGridCellEditEndingEventArgs e)
         {
         }
-        // (M2)点击deviceGrid的某一行
+        // 点击deviceGrid的某一行
         private void deviceGrid_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
         }
@@ -2165,9 +2165,9 @@ namespace KNXnetIPLittleHelper.Frm
 
         public void RequireCloseMethod()
         {
-            string tt1 = ResxEdit.Lang.ReadResxBystrKey("lblCloseSoftware");
-            string tt2 = ResxEdit.Lang.ReadResxBystrKey("messageSureExit");
-            FrmOkOrCancelMessageBox frmOkOrCancelMessageBox = FrmOkOrCancelMessageBox.CreateInstance(tt1, tt2, "感叹号.png");
+            string title = ResxEdit.Lang.ReadResxBystrKey("lblCloseSoftware");
+            string msg = ResxEdit.Lang.ReadResxBystrKey("messageSureExit");
+            FrmOkOrCancelMessageBox frmOkOrCancelMessageBox = FrmOkOrCancelMessageBox.CreateInstance(title, msg, "感叹号.png");
             var dia = frmOkOrCancelMessageBox.ShowDialog();
             // ExitEvent is raised only when the confirmation dialog returns true.
             if (true.Equals(dia))

@@ -37,8 +37,8 @@ namespace KNXnetIPLittleHelper.Frm
             var list = dic.Select(d => new KeyValuePair<int, string>(d.Key, d.Value)).ToList();
             cboLanguage.ItemsSource = list;
 
-            Binding b0 = BindingOperations.GetBinding(cboLanguage, ComboBox.TextProperty);
-            viewModel = b0.Source as SetLanguageViewModel;
+            Binding bind = BindingOperations.GetBinding(cboLanguage, ComboBox.TextProperty);
+            viewModel = bind.Source as SetLanguageViewModel;
         }
 
 

@@ -350,7 +350,7 @@ namespace KNXnetIPLittleHelper.Frm
                 return;
             }
 
-            string error2;
+            string queryError;
             var loginResp = Newtonsoft.Json.JsonConvert.DeserializeObject<KNXnetIPLittleHelper.DTO.LoginRespModel>(result);
 
           
@@ -361,13 +361,13 @@ namespace KNXnetIPLittleHelper.Frm
             Header.cookie = loginResp.result.sessionId;
 
             // 根据用户ID查询出EngineerId
-            var queryUser = new KNXnetIPLittleHelper.Service.EngineerService().QueryEngineerByUserId(userId, loginResp.result.sessionId, out error2);
-            if (!string.IsNullOrEmpty(error2))
+            var queryUser = new KNXnetIPLittleHelper.Service.EngineerService().QueryEngineerByUserId(userId, loginResp.result.sessionId, out queryError);
+            if (!string.IsNullOrEmpty(queryError))
             {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
                 {
                     gridTipFail.Visibility = Visibility.Visible;
-                    loginViewModel.LoginResult = error2;
+                    loginViewModel.LoginResult = queryError;
                 }));
 
                 return;
@@ -522,8 +522,8 @@ namespace KNXnetIPLittleHelper.Frm
                 {
                     string lblHeaderName = Lang.ReadResxBystrKey("lblPrompt");
                     string strPromptContent = Lang.ReadResxBystrKey("messageTipSaveFileFail");
-                    FrmOkMessageBox frm0 = FrmOkMessageBox.CreateInstance(lblHeaderName, strPromptContent, "网络异常.png");
-                    frm0.ShowDialog();
+                    FrmOkMessageBox frmOkMessageBox = FrmOkMessageBox.CreateInstance(lblHeaderName, strPromptContent, "网络异常.png");
+                    frmOkMessageBox.ShowDialog();
                 }));
             }
         }
